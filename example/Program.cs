@@ -24,10 +24,11 @@ while ((line = Console.ReadLine()) != null)
             case "#":
                 break;
             case "set":
+                int address = int.Parse(arguments[0]);
                 string[] values = arguments[1].Split(',');
                 for (int i = 0; i < values.Length; i++)
                 {
-                    meter.Registers[int.Parse(arguments[0]) + i] = short.Parse(values[i], NumberStyles.HexNumber);
+                    meter.Registers[address + i] = short.Parse(values[i], NumberStyles.HexNumber);
                 }
                 break;
             case "native":
